@@ -313,7 +313,7 @@ namespace 资源搜索
         }
         /// <summary>
         /// Converts size text to megabytes as a string. Example: "2GB" gives "2048" and "512KB"
-        /// gives "0.5". Only the leading integer digits count, so "1.5 GB" gives "1024". Units are
+        /// gives "0.5". The whole leading number counts, so "1.5 GB" gives "1536". Units are
         /// case-sensitive, and an unknown unit gives "".
         /// </summary>
         private string sortLarge(string s)
@@ -323,7 +323,7 @@ namespace 资源搜索
                 string i = "";
                 string j = "";
                 string rs = "";
-                i = Regex.Match(s, "[0-9]*").ToString();
+                i = Regex.Match(s, "[0-9]*(\\.[0-9]+)?").ToString();
                 j = Regex.Match(s, "[A-Za-z]+").ToString();
 
                 switch (j)
@@ -496,9 +496,9 @@ namespace 资源搜索
             try
             {
                 testThunder();
-                Thread da = new Thread(Cp);
+                Thread da = new Thread(CpXL);
                 da.IsBackground = true;
-                // The worker gets the row's ToString, and Cp parses the ID out of it.
+                // The worker gets the row's ToString, and CpXL parses the ID out of it.
                 da.Start(lst.SelectedItem.ToString());
             }
             catch { }
@@ -767,7 +767,7 @@ namespace 资源搜索
         }
         private void btSort_Click(object sender, RoutedEventArgs e)
         {
-            this.lst.Items.SortDescriptions.Add(new SortDescription("大小", ListSortDirection.Ascending));
+            this.lst.Items.SortDescriptions.Add(new SortDescription("LARGE", ListSortDirection.Ascending));
         }
 
     }
