@@ -453,7 +453,7 @@ namespace 资源搜索
                     {
                         Thread da = new Thread(getResultBtbook);
                         da.IsBackground = true;
-                        da.Start(tKey.Text.Trim() + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString());
                         // The sleeps stagger request starts. They run on the UI thread, which
                         // blocks it for about 1.5 s per round.
                         Thread.Sleep(10);
@@ -462,28 +462,28 @@ namespace 资源搜索
                     {
                         Thread da = new Thread(getResultBtcerise);
                         da.IsBackground = true;
-                        da.Start(tKey.Text.Trim() + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString());
                         Thread.Sleep(20);
                     }
                     for (int i = 1; i < 20; i++)
                     {
                         Thread da = new Thread(getResultSosobttt);
                         da.IsBackground = true;
-                        da.Start(tKey.Text.Trim() + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString());
                         Thread.Sleep(20);
                     }
                     for (int i = 1; i <= 20; i++)
                     {
                         Thread da = new Thread(getResultBtsou8);
                         da.IsBackground = true;
-                        da.Start(tKey.Text.Trim() + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString());
                         Thread.Sleep(20);
                     }
                     for (int i = 0; i < 10; i++)
                     {
                         Thread da = new Thread(getResult);
                         da.IsBackground = true;
-                        da.Start(tKey.Text.Trim() + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString());
                         Thread.Sleep(20);
                     }
                 }
