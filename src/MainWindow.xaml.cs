@@ -22,7 +22,7 @@ namespace 资源搜索
 
         delegate void ClipDelegate(string s);
         delegate void ClipDelegateXL(string s);
-        delegate void LstDelegate(string ID, string NAME, string LARGE, string FILENUM);
+        delegate void LstDelegate(string ID, string NAME, string LARGE, string FILENUM, int NO);
 
         private static Process p;
         /// <summary>
@@ -39,6 +39,11 @@ namespace 资源搜索
         private static extern bool IsIconic(IntPtr hWnd);
         private int k = 0;
         private int kp = 0;
+        /// <summary>
+        /// Number of the current search. Each search adds one; threads of an earlier search then
+        /// write and show no more rows.
+        /// </summary>
+        private int searchNo = 0;
         /// <summary>
         /// Indexed by ID. Each entry is the one-character site tag followed by the link or detail
         /// page address.
@@ -59,8 +64,10 @@ namespace 资源搜索
             InitializeComponent();
         }
 
-        private void lstDisply(string _ID, string _NAME, string _LARGE, string _FILENUM)
+        private void lstDisply(string _ID, string _NAME, string _LARGE, string _FILENUM, int _NO)
         {
+            // A row found by an earlier search is not shown.
+            if (_NO != searchNo) { return; }
             // IDS is the running display number. ID is the key into mUrl and rSort, which Cp later
             // reads back.
             lst.Items.Add(new
@@ -79,15 +86,16 @@ namespace 资源搜索
             {
                 string mKey = (string)Key;
                 int page = 0;
-                // Key has the form "keyword||page". Without a "||" part, indexing [1] throws and
-                // the outer catch ends the thread with no rows.
+                // Key has the form "keyword||page||search number". Without the "||" parts, indexing
+                // throws and the outer catch ends the thread with no rows.
                 page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID;
                 string NAME;
                 string LARGE;
                 string FILENUM;
-                string url = "http://www.ciliy.org/word/" + mKey + "_" + page.ToString() + ".html";
+                string url = "http://www.ciliy.org/word/" + Uri.EscapeDataString(mKey) + "_" + page.ToString() + ".html";
                 string html = GetHttpWebRequest(url);
                 // GetHttpWebRequest returns "" on any failure, so an empty page adds nothing.
                 if (html == "") { return; }
@@ -110,18 +118,23 @@ namespace 资源搜索
                     // k is shared by all search threads. IDs start at 1, so slot 0 of mUrl and
                     // rSort is never used. With 100000 rows, 99999 is the highest usable ID; a
                     // higher one throws, and the catch ends that thread.
-                    ID = (++k).ToString();
-                    mUrl[long.Parse(ID)] = url;
-                    rSort[long.Parse(ID), 0] = ID;
-                    rSort[long.Parse(ID), 1] = NAME;
-                    rSort[long.Parse(ID), 2] = LARGE;
-                    rSort[long.Parse(ID), 3] = FILENUM;
-                    rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    lock (rSort)
+                    {
+                        // A new search has begun; this thread's rows are stale.
+                        if (no != searchNo) { return; }
+                        ID = (++k).ToString();
+                        mUrl[long.Parse(ID)] = url;
+                        rSort[long.Parse(ID), 0] = ID;
+                        rSort[long.Parse(ID), 1] = NAME;
+                        rSort[long.Parse(ID), 2] = LARGE;
+                        rSort[long.Parse(ID), 3] = FILENUM;
+                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    }
                     // ListView items may only be changed on the UI thread. Invoke also blocks this
                     // worker until the row is added.
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
-                                    , ID, NAME, LARGE, FILENUM //这个相当于m.lstDdisply方法的参数
+                                    , ID, NAME, LARGE, FILENUM, no //这个相当于m.lstDdisply方法的参数
                                     );
                 }
             }
@@ -135,12 +148,13 @@ namespace 资源搜索
             {
                 string mKey = (string)Key;
                 int page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID;
                 string NAME;
                 string LARGE;
                 string FILENUM;
-                string url = "http://www.btbook.tech/search/" + mKey + "/" + page.ToString() + "-1.html";
+                string url = "http://www.btbook.tech/search/" + Uri.EscapeDataString(mKey) + "/" + page.ToString() + "-1.html";
                 string html = GetHttpWebRequest(url);
                 if (html == "") { return; }
                 MatchCollection mc = Regex.Matches(html, "search\\-item(.|\\n)*?download");
@@ -158,16 +172,21 @@ namespace 资源搜索
                     LARGE = Regex.Replace(Regex.Matches(html, "(?<=文件大小：).*?</span>")[0].ToString().Trim(), @"<(.[^>]*)>", "");
                     FILENUM = Regex.Replace(Regex.Matches(html, "(?<=下载热度：<b>).*?</b>")[0].ToString().Trim(), @"<(.[^>]*)>", "");
                     LstDelegate lProcess = lstDisply;
-                    ID = (++k).ToString();
-                    mUrl[long.Parse(ID)] = url;
-                    rSort[long.Parse(ID), 0] = ID;
-                    rSort[long.Parse(ID), 1] = NAME;
-                    rSort[long.Parse(ID), 2] = LARGE;
-                    rSort[long.Parse(ID), 3] = FILENUM;
-                    rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    lock (rSort)
+                    {
+                        // A new search has begun; this thread's rows are stale.
+                        if (no != searchNo) { return; }
+                        ID = (++k).ToString();
+                        mUrl[long.Parse(ID)] = url;
+                        rSort[long.Parse(ID), 0] = ID;
+                        rSort[long.Parse(ID), 1] = NAME;
+                        rSort[long.Parse(ID), 2] = LARGE;
+                        rSort[long.Parse(ID), 3] = FILENUM;
+                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    }
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
-                                    , ID, NAME, LARGE, FILENUM //这个相当于m.lstDdisply方法的参数
+                                    , ID, NAME, LARGE, FILENUM, no //这个相当于m.lstDdisply方法的参数
                                     );
                 }
             }
@@ -182,12 +201,13 @@ namespace 资源搜索
                 string mKey = (string)Key;
                 int page = 0;
                 page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID;
                 string NAME;
                 string LARGE;
                 string FILENUM;
-                string url = "http://www.btsou8.net/list/" + mKey + "/" + page.ToString() + "/time_d";
+                string url = "http://www.btsou8.net/list/" + Uri.EscapeDataString(mKey) + "/" + page.ToString() + "/time_d";
                 string html = GetHttpWebRequest(url);
                 if (html == "") { return; }
                 MatchCollection mc = Regex.Matches(html, "<li>(.|\\n)*?</li>");
@@ -202,16 +222,21 @@ namespace 资源搜索
                     LARGE = Regex.Matches(m.ToString(), "(?<=大小:<span>).*?(?=</span>)")[0].ToString().Trim();
                     FILENUM = Regex.Matches(m.ToString(), "(?<=访问热度:<span>).*?(?=</span>)")[0].ToString().Trim();
                     LstDelegate lProcess = lstDisply;
-                    ID = (++k).ToString();
-                    mUrl[long.Parse(ID)] = url;
-                    rSort[long.Parse(ID), 0] = ID;
-                    rSort[long.Parse(ID), 1] = NAME;
-                    rSort[long.Parse(ID), 2] = LARGE;
-                    rSort[long.Parse(ID), 3] = FILENUM;
-                    rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    lock (rSort)
+                    {
+                        // A new search has begun; this thread's rows are stale.
+                        if (no != searchNo) { return; }
+                        ID = (++k).ToString();
+                        mUrl[long.Parse(ID)] = url;
+                        rSort[long.Parse(ID), 0] = ID;
+                        rSort[long.Parse(ID), 1] = NAME;
+                        rSort[long.Parse(ID), 2] = LARGE;
+                        rSort[long.Parse(ID), 3] = FILENUM;
+                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    }
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
-                                    , ID, NAME, LARGE, FILENUM //这个相当于m.lstDdisply方法的参数
+                                    , ID, NAME, LARGE, FILENUM, no //这个相当于m.lstDdisply方法的参数
                                     );
                 }
             }
@@ -226,13 +251,14 @@ namespace 资源搜索
                 string mKey = (string)Key;
                 int page = 0;
                 page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID = "";
                 string NAME = "";
                 string LARGE = "";
                 string FILENUM = "";
                 string url = "";
-                url = "http://www.btcerise.me/search?keyword=" + mKey + "&p=" + page.ToString();
+                url = "http://www.btcerise.me/search?keyword=" + Uri.EscapeDataString(mKey) + "&p=" + page.ToString();
                 string html = GetHttpWebRequest(url);
                 if (html == "") { return; }
                 MatchCollection mc = Regex.Matches(html, "_blank(.|\\n)*?/link");
@@ -246,16 +272,21 @@ namespace 资源搜索
                     LARGE = Regex.Matches(m.ToString(), "(?<=prop_val\">).*?(?=</span>)")[1].ToString().Trim();
                     FILENUM = Regex.Matches(m.ToString(), "(?<=prop_val\">).*?(?=</span>)")[2].ToString().Trim();
                     LstDelegate lProcess = lstDisply;
-                    ID = (++k).ToString();
-                    mUrl[long.Parse(ID)] = url;
-                    rSort[long.Parse(ID), 0] = ID;
-                    rSort[long.Parse(ID), 1] = NAME;
-                    rSort[long.Parse(ID), 2] = LARGE;
-                    rSort[long.Parse(ID), 3] = FILENUM;
-                    rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    lock (rSort)
+                    {
+                        // A new search has begun; this thread's rows are stale.
+                        if (no != searchNo) { return; }
+                        ID = (++k).ToString();
+                        mUrl[long.Parse(ID)] = url;
+                        rSort[long.Parse(ID), 0] = ID;
+                        rSort[long.Parse(ID), 1] = NAME;
+                        rSort[long.Parse(ID), 2] = LARGE;
+                        rSort[long.Parse(ID), 3] = FILENUM;
+                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    }
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
-                                    , ID, NAME, LARGE, FILENUM //这个相当于m.lstDdisply方法的参数
+                                    , ID, NAME, LARGE, FILENUM, no //这个相当于m.lstDdisply方法的参数
                                     );
 
                 }
@@ -271,13 +302,14 @@ namespace 资源搜索
                 string mKey = (string)Key;
                 int page = 0;
                 page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID = "";
                 string NAME = "";
                 string LARGE = "";
                 string FILENUM = "";
                 string url = "";
-                url = "http://www.sosobttt.com/s/" + mKey + "/" + page.ToString();
+                url = "http://www.sosobttt.com/s/" + Uri.EscapeDataString(mKey) + "/" + page.ToString();
                 string html = GetHttpWebRequest(url);
                 if (html == "") { return; }
                 MatchCollection mc = Regex.Matches(html, "\"link\"(.|\\n)*?/link");
@@ -294,16 +326,21 @@ namespace 资源搜索
                     LARGE = Regex.Matches(m.ToString(), "(?<=yellow\\-box\">).*?(?=</b)")[0].ToString().Trim();
                     FILENUM = Regex.Matches(m.ToString(), "(?<=prop_val\">).*?(?=</span>)")[0].ToString().Trim();
                     LstDelegate lProcess = lstDisply;
-                    ID = (++k).ToString();
-                    mUrl[long.Parse(ID)] = url;
-                    rSort[long.Parse(ID), 0] = ID;
-                    rSort[long.Parse(ID), 1] = NAME;
-                    rSort[long.Parse(ID), 2] = LARGE;
-                    rSort[long.Parse(ID), 3] = FILENUM;
-                    rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    lock (rSort)
+                    {
+                        // A new search has begun; this thread's rows are stale.
+                        if (no != searchNo) { return; }
+                        ID = (++k).ToString();
+                        mUrl[long.Parse(ID)] = url;
+                        rSort[long.Parse(ID), 0] = ID;
+                        rSort[long.Parse(ID), 1] = NAME;
+                        rSort[long.Parse(ID), 2] = LARGE;
+                        rSort[long.Parse(ID), 3] = FILENUM;
+                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                    }
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
-                                    , ID, NAME, LARGE, FILENUM //这个相当于m.lstDdisply方法的参数
+                                    , ID, NAME, LARGE, FILENUM, no //这个相当于m.lstDdisply方法的参数
                                     );
 
                 }
@@ -436,8 +473,9 @@ namespace 资源搜索
         private void btSearch_Click(object sender, RoutedEventArgs e)
         {
 
-            // IDs restart at 1 so they line up with the mUrl and rSort slots again.
-            k = 0;
+            // IDs restart at 1 so they line up with the mUrl and rSort slots again, and threads of
+            // the earlier search stop writing.
+            lock (rSort) { searchNo++; k = 0; }
             kp = 0;
             lst.Items.Clear();
 
@@ -453,7 +491,7 @@ namespace 资源搜索
                     {
                         Thread da = new Thread(getResultBtbook);
                         da.IsBackground = true;
-                        da.Start(mkey + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString() + "||" + searchNo);
                         // The sleeps stagger request starts. They run on the UI thread, which
                         // blocks it for about 1.5 s per round.
                         Thread.Sleep(10);
@@ -462,28 +500,28 @@ namespace 资源搜索
                     {
                         Thread da = new Thread(getResultBtcerise);
                         da.IsBackground = true;
-                        da.Start(mkey + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString() + "||" + searchNo);
                         Thread.Sleep(20);
                     }
                     for (int i = 1; i < 20; i++)
                     {
                         Thread da = new Thread(getResultSosobttt);
                         da.IsBackground = true;
-                        da.Start(mkey + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString() + "||" + searchNo);
                         Thread.Sleep(20);
                     }
                     for (int i = 1; i <= 20; i++)
                     {
                         Thread da = new Thread(getResultBtsou8);
                         da.IsBackground = true;
-                        da.Start(mkey + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString() + "||" + searchNo);
                         Thread.Sleep(20);
                     }
                     for (int i = 0; i < 10; i++)
                     {
                         Thread da = new Thread(getResult);
                         da.IsBackground = true;
-                        da.Start(mkey + "||" + i.ToString());
+                        da.Start(mkey + "||" + i.ToString() + "||" + searchNo);
                         Thread.Sleep(20);
                     }
                 }
@@ -517,7 +555,7 @@ namespace 资源搜索
         private void testThunder()
         {
             Process[] ps = Process.GetProcesses();
-            for (int i = 1; i <= ps.Length - 1; i++)
+            for (int i = 0; i <= ps.Length - 1; i++)
             {
                 if (ps[i].ProcessName == "Thunder") { RaiseOtherProcess(ps[i]); return; }
             }
@@ -712,7 +750,7 @@ namespace 资源搜索
         {
             //判断进程
             Process[] ps = Process.GetProcesses();
-            for (int i = 1; i <= ps.Length - 1; i++)
+            for (int i = 0; i <= ps.Length - 1; i++)
             {
                 if (ps[i].ProcessName == "Thunder") { RaiseOtherProcess(ps[i]); Clipboard.SetDataObject(@"magnet:?xt=urn:btih:ecd144f82302aecee5e0af58b42615c9961242f4", true); return; }
             }
