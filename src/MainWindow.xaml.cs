@@ -85,10 +85,9 @@ namespace 资源搜索
             try
             {
                 string mKey = (string)Key;
-                int page = 0;
                 // Key has the form "keyword||page||search number". Without the "||" parts, indexing
                 // throws and the outer catch ends the thread with no rows.
-                page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
                 int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID;
@@ -199,8 +198,7 @@ namespace 资源搜索
             try
             {
                 string mKey = (string)Key;
-                int page = 0;
-                page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
                 int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID;
@@ -249,16 +247,14 @@ namespace 资源搜索
             try
             {
                 string mKey = (string)Key;
-                int page = 0;
-                page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
                 int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID = "";
                 string NAME = "";
                 string LARGE = "";
                 string FILENUM = "";
-                string url = "";
-                url = "http://www.btcerise.me/search?keyword=" + Uri.EscapeDataString(mKey) + "&p=" + page.ToString();
+                string url = "http://www.btcerise.me/search?keyword=" + Uri.EscapeDataString(mKey) + "&p=" + page.ToString();
                 string html = GetHttpWebRequest(url);
                 if (html == "") { return; }
                 MatchCollection mc = Regex.Matches(html, "_blank(.|\\n)*?/link");
@@ -300,16 +296,14 @@ namespace 资源搜索
             try
             {
                 string mKey = (string)Key;
-                int page = 0;
-                page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
+                int page = int.Parse(Regex.Split(mKey, @"\|\|", RegexOptions.IgnoreCase)[1].ToString());
                 int no = int.Parse(Regex.Split(mKey, @"\|\|")[2]);
                 mKey = Regex.Split(mKey, @"\|\|")[0];
                 string ID = "";
                 string NAME = "";
                 string LARGE = "";
                 string FILENUM = "";
-                string url = "";
-                url = "http://www.sosobttt.com/s/" + Uri.EscapeDataString(mKey) + "/" + page.ToString();
+                string url = "http://www.sosobttt.com/s/" + Uri.EscapeDataString(mKey) + "/" + page.ToString();
                 string html = GetHttpWebRequest(url);
                 if (html == "") { return; }
                 MatchCollection mc = Regex.Matches(html, "\"link\"(.|\\n)*?/link");
@@ -482,7 +476,7 @@ namespace 资源搜索
             string[] mkeyed = Regex.Split(tKey.Text.Trim(), @" ", RegexOptions.IgnoreCase);
             foreach (var mkey in mkeyed)
             {
-                if (mkey.ToString().Trim() != "")
+                if (mkey.Trim() != "")
                 {
                     // Each round starts 20 btbook, 19 btcerise, 19 sosobttt and 20 btsou8 threads
                     // (pages from 1), plus 10 ciliy threads (pages 0 to 9). That is 88 threads.
@@ -778,7 +772,6 @@ namespace 资源搜索
             // The argument is replaced by the current process. The window raised is the first
             // other process running under this program's name.
             proc = Process.GetCurrentProcess();
-            Process[] ps = Process.GetProcesses();
 
             //遍历系统中进程名相同的进程
             foreach (Process p in Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName))
