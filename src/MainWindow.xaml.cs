@@ -351,25 +351,23 @@ namespace 资源搜索
         {
             try
             {
-                string i = "";
-                string j = "";
                 string rs = "";
-                i = Regex.Match(s, "[0-9]*(\\.[0-9]+)?").ToString();
-                j = Regex.Match(s, "[A-Za-z]+").ToString();
+                string number = Regex.Match(s, "[0-9]*(\\.[0-9]+)?").ToString();
+                string unit = Regex.Match(s, "[A-Za-z]+").ToString();
 
-                switch (j)
+                switch (unit)
                 {
                     case "GB":
-                        rs = (double.Parse(i) * 1024).ToString();
+                        rs = (double.Parse(number) * 1024).ToString();
                         break;
                     case "KB":
-                        rs = (double.Parse(i) / 1024).ToString();
+                        rs = (double.Parse(number) / 1024).ToString();
                         break;
                     case "Byte":
-                        rs = (double.Parse(i) / 1024 / 1024).ToString();
+                        rs = (double.Parse(number) / 1024 / 1024).ToString();
                         break;
                     case "MB":
-                        rs = i;
+                        rs = number;
                         break;
                     default:
                         break;
@@ -378,7 +376,7 @@ namespace 资源搜索
             }
             catch
             {
-                // Text that does not start with a digit leaves i empty; double.Parse then throws
+                // Text that does not start with a digit leaves number empty; double.Parse then throws
                 // and the result is "0".
                 return "0";
             }
