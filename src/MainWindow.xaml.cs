@@ -122,12 +122,12 @@ namespace 资源搜索
                         // A new search has begun; this thread's rows are stale.
                         if (no != searchNo) { return; }
                         ID = (++k).ToString();
-                        mUrl[long.Parse(ID)] = url;
-                        rSort[long.Parse(ID), 0] = ID;
-                        rSort[long.Parse(ID), 1] = NAME;
-                        rSort[long.Parse(ID), 2] = LARGE;
-                        rSort[long.Parse(ID), 3] = FILENUM;
-                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                        mUrl[k] = url;
+                        rSort[k, 0] = ID;
+                        rSort[k, 1] = NAME;
+                        rSort[k, 2] = LARGE;
+                        rSort[k, 3] = FILENUM;
+                        rSort[k, 4] = sortLarge(LARGE);
                     }
                     // ListView items may only be changed on the UI thread. Invoke also blocks this
                     // worker until the row is added.
@@ -176,12 +176,12 @@ namespace 资源搜索
                         // A new search has begun; this thread's rows are stale.
                         if (no != searchNo) { return; }
                         ID = (++k).ToString();
-                        mUrl[long.Parse(ID)] = url;
-                        rSort[long.Parse(ID), 0] = ID;
-                        rSort[long.Parse(ID), 1] = NAME;
-                        rSort[long.Parse(ID), 2] = LARGE;
-                        rSort[long.Parse(ID), 3] = FILENUM;
-                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                        mUrl[k] = url;
+                        rSort[k, 0] = ID;
+                        rSort[k, 1] = NAME;
+                        rSort[k, 2] = LARGE;
+                        rSort[k, 3] = FILENUM;
+                        rSort[k, 4] = sortLarge(LARGE);
                     }
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
@@ -225,12 +225,12 @@ namespace 资源搜索
                         // A new search has begun; this thread's rows are stale.
                         if (no != searchNo) { return; }
                         ID = (++k).ToString();
-                        mUrl[long.Parse(ID)] = url;
-                        rSort[long.Parse(ID), 0] = ID;
-                        rSort[long.Parse(ID), 1] = NAME;
-                        rSort[long.Parse(ID), 2] = LARGE;
-                        rSort[long.Parse(ID), 3] = FILENUM;
-                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                        mUrl[k] = url;
+                        rSort[k, 0] = ID;
+                        rSort[k, 1] = NAME;
+                        rSort[k, 2] = LARGE;
+                        rSort[k, 3] = FILENUM;
+                        rSort[k, 4] = sortLarge(LARGE);
                     }
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
@@ -273,12 +273,12 @@ namespace 资源搜索
                         // A new search has begun; this thread's rows are stale.
                         if (no != searchNo) { return; }
                         ID = (++k).ToString();
-                        mUrl[long.Parse(ID)] = url;
-                        rSort[long.Parse(ID), 0] = ID;
-                        rSort[long.Parse(ID), 1] = NAME;
-                        rSort[long.Parse(ID), 2] = LARGE;
-                        rSort[long.Parse(ID), 3] = FILENUM;
-                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                        mUrl[k] = url;
+                        rSort[k, 0] = ID;
+                        rSort[k, 1] = NAME;
+                        rSort[k, 2] = LARGE;
+                        rSort[k, 3] = FILENUM;
+                        rSort[k, 4] = sortLarge(LARGE);
                     }
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
@@ -325,12 +325,12 @@ namespace 资源搜索
                         // A new search has begun; this thread's rows are stale.
                         if (no != searchNo) { return; }
                         ID = (++k).ToString();
-                        mUrl[long.Parse(ID)] = url;
-                        rSort[long.Parse(ID), 0] = ID;
-                        rSort[long.Parse(ID), 1] = NAME;
-                        rSort[long.Parse(ID), 2] = LARGE;
-                        rSort[long.Parse(ID), 3] = FILENUM;
-                        rSort[long.Parse(ID), 4] = sortLarge(LARGE);
+                        mUrl[k] = url;
+                        rSort[k, 0] = ID;
+                        rSort[k, 1] = NAME;
+                        rSort[k, 2] = LARGE;
+                        rSort[k, 3] = FILENUM;
+                        rSort[k, 4] = sortLarge(LARGE);
                     }
                     this.Dispatcher.Invoke(
                                     lProcess       //调用中转函数。
