@@ -80,7 +80,7 @@ namespace 资源搜索
             });
         }
         //ciliy搜索
-        private void getResult(object Key)
+        private void getResultCiliy(object Key)
         {
             try
             {
@@ -389,8 +389,8 @@ namespace 资源搜索
                 if (e.OriginalSource is GridViewColumnHeader)
                 {
                     var wh = (e.OriginalSource as GridViewColumnHeader);
-                    var content = wh.Column;
-                    if (content != null)
+                    var column = wh.Column;
+                    if (column != null)
                     {
                         //冒泡排序法  
                         int MaxIndex = k;
@@ -511,7 +511,7 @@ namespace 资源搜索
                     }
                     for (int i = 0; i < 10; i++)
                     {
-                        Thread da = new Thread(getResult);
+                        Thread da = new Thread(getResultCiliy);
                         da.IsBackground = true;
                         da.Start(mkey + "||" + i.ToString() + "||" + searchNo);
                         Thread.Sleep(20);
